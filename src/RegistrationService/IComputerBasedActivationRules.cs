@@ -1,0 +1,7 @@
+namespace RegistrationService
+{
+	public interface IComputerBasedActivationRules
+	{
+		bool IsRegistrationValid(int currentNumberOfActivations, int numberOfActivationsPerSerialNumber);
+	}
+}
