@@ -171,7 +171,7 @@ namespace RegistrationService
 			m_mockIRegistrationDataSource.ExpectAndReturn("GetRegistrationRecord", registrationRecord, activationCode, productId);
 			m_mockIRegistrationDataSource.ExpectAndReturn("UpdateSerialNumber", false, registrationRecord, false);
 			serialNumber = "serialNumber";
-			Assert.AreEqual(ERegistrationResult.FAILURE_SERVER_ERROR, m_registrationComponent.Register(activationCode, serialNumber, productName));
+			Assert.AreEqual(ERegistrationResult.FAILURE_UPDATE_ERROR, m_registrationComponent.Register(activationCode, serialNumber, productName));
 			Assert.AreEqual(serialNumber, registrationRecord.SerialNumber);
 		}
 

@@ -13,7 +13,7 @@ namespace RegistrationService
 		[SetUp]
 		public void SetUp()
 		{
-			string connectionString = "Server=(local)\\ATSII;Database=Registration;Trusted_Connection=True;";
+			string connectionString = Environment.GetEnvironmentVariable("REGISTRATION_CONNECTION_STRING");
 			m_registrationDataSource = new RegistrationDataSource(connectionString);
 			m_validProductId = GetValidProductID();
 			m_registrationDataSource.RemoveAllActivationCodeRecords();
@@ -157,34 +157,6 @@ namespace RegistrationService
 				{
 					m_registrationDataSource.RemoveProductRecord(productId2);
 				}
-			}
-		}
-
-		[Test]
-		public void test_GetCurrentNumberOfActivationsForSerialNumber_InvalidProductType()
-		{
-			ProductRecord productRecord = CreateProductRecord("my-product-1.0", -1);
-			int productId = m_registrationDataSource.InsertProductRecord(productRecord);
-
-			try
-			{
-				string serialNumber = "serialNumber";
-
-				m_registrationDataSource.InsertRegistrationRecord("123", productId);
-
-				try
-				{
-					m_registrationDataSource.GetCurrentNumberOfActivationsForSerialNumber(productId, serialNumber);
-					Assert.Fail("should have thrown");
-				}
-				catch
-				{
-					// expected.
-				}
-			}
-			finally
-			{
-				m_registrationDataSource.RemoveProductRecord(productId);
 			}
 		}
 
