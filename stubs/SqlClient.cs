@@ -46,7 +46,7 @@ namespace System.Data.SqlClient
             m_name = name;
         }
 
-        public string ParameterName
+        internal string ParameterName
         {
             get
             {
