@@ -62,10 +62,10 @@ namespace NMock
 		private object Call(MethodInfo method, object[] args)
 		{
 			ParameterInfo[] parameters = method.GetParameters();
-			Type[] argTypes = Array.ConvertAll(parameters, parameter => parameter.ParameterType);
-			if (m_noCalls.Contains(Signature(method.Name, argTypes)))
+			string signature = Signature(method.Name, Array.ConvertAll(parameters, parameter => parameter.ParameterType));
+			if (m_noCalls.Contains(signature))
 			{
-				throw new InvalidOperationException(Signature(method.Name, argTypes) + " was called, and no call was expected");
+				throw new InvalidOperationException(signature + " was called, and no call was expected");
 			}
 
 			Queue<object[]> expectations;
