@@ -56,7 +56,7 @@ namespace RegistrationService
             // Compare every single member of one object to each other and return the result
             return (this.m_id.Equals(registrationRecord.m_id) &&
                 this.m_activationCode.Equals(registrationRecord.m_activationCode) &&
-                this.m_serialNumber.Equals(registrationRecord.m_serialNumber) &&
+                string.Equals(this.m_serialNumber, registrationRecord.m_serialNumber) &&
                 this.m_productId.Equals(registrationRecord.m_productId));
         }
 	}

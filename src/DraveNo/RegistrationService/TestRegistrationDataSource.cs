@@ -36,7 +36,8 @@ namespace RegistrationService
 		[Test]
 		public void test_GetRegistrationRecord_AndCheck()
 		{
-			InsertNewRecordAndCheck("activationCode");
+			RegistrationRecord record = InsertNewRecordAndCheck("activationCode");
+			Assert.AreEqual(record, m_registrationDataSource.GetRegistrationRecord("activationCode", m_validProductId));
 		}
 
 		private RegistrationRecord InsertNewRecordAndCheck(string activationCode)
