@@ -19,11 +19,11 @@ namespace RegistrationService
         bool RemoveRegistrationRecord(string activationCode, int productId);
         bool RemoveRegistrationRecord(string activationCode, string serialNumber, int productId);
         bool UpdateSerialNumberInfo(SerialNumberRecord snr);
-        int getActivationCount(int p);
+        int getActivationCount(int snId);
 
-        bool AddSerialNumberRecord(string activationCode, int productId);
+        bool AddSerialNumberRecord(string serialNumber, int productId);
         int GetMultiActivatedSerialNumberId(string serialNum);
-        MultiActivationCodesRecord GetMultiActivationCodesRecord(string serialNumber, int serialId);
-        bool AddMultiActivationCodesRecord(string serialNumber, int serialId); 
+        MultiActivationCodesRecord GetMultiActivationCodesRecord(string activationCode, int serialId);
+        bool AddMultiActivationCodesRecord(string activationCode, int serialId); 
     }
 }

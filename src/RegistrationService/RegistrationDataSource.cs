@@ -244,10 +244,10 @@ namespace RegistrationService
                         {
                             string strSerialNumber = null;
 
-                            int seiralNumberOrdinal = sqlReader.GetOrdinal(COL_ACTIVATIONCODES_SERIALNUMBER);
-                            if (!sqlReader.IsDBNull(seiralNumberOrdinal))
+                            int serialNumberOrdinal = sqlReader.GetOrdinal(COL_ACTIVATIONCODES_SERIALNUMBER);
+                            if (!sqlReader.IsDBNull(serialNumberOrdinal))
                             {
-                                strSerialNumber = sqlReader.GetString(seiralNumberOrdinal);
+                                strSerialNumber = sqlReader.GetString(serialNumberOrdinal);
                             }
                 
                             RegistrationRecord regRecord = new RegistrationRecord(sqlReader.GetInt32(sqlReader.GetOrdinal(COL_ACTIVATIONCODES_ID)),
@@ -404,10 +404,10 @@ namespace RegistrationService
         /// <summary>
         /// Adds a new serial number
         /// </summary>
-        /// <param name="activationCode">Serial number to add</param>
+        /// <param name="serialNumber">Serial number to add</param>
         /// <param name="productId">Valid product Id.</param>
         /// <returns>True if the serial number was added, false otherwise.</returns>
-        public virtual bool AddSerialNumberRecord(string activationCode, int productId)
+        public virtual bool AddSerialNumberRecord(string serialNumber, int productId)
         {
             try
             {
@@ -423,7 +423,7 @@ namespace RegistrationService
                 {
                     using (SqlCommand sqlCommand = new SqlCommand(strCommand))
                     {
-                        sqlCommand.Parameters.Add(CreateStringParameter("@serialNumber", activationCode));
+                        sqlCommand.Parameters.Add(CreateStringParameter("@serialNumber", serialNumber));
                         sqlConn.Open();
                         sqlCommand.Connection = sqlConn;
                         return (System.Convert.ToInt32(sqlCommand.ExecuteScalar()) > 0);
