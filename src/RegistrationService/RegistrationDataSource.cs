@@ -95,8 +95,6 @@ namespace RegistrationService
 
         #endregion
         
-        #region AC.1.0 Build Implementation
-
         private static SqlParameter CreateStringParameter(string name, string value)
         {
             SqlParameter parameter = new SqlParameter(name, SqlDbType.NVarChar);
@@ -485,10 +483,7 @@ namespace RegistrationService
             // Return a new serial number record
             return new SerialNumberRecord((int)reader[COL_MULTI_SERIAL_NUMBERS_ID], (int)reader[COL_MULTI_SERIAL_NUMBERS_PRODUCT_ID], (string)reader[COL_MULTI_SERIAL_NUMBERS_SERIAL_NUMBER], (int)reader[COL_MULTI_SERIAL_NUMBERS_MAX_ACTIVATIONS], (string)reader[COL_MULTI_SERIAL_NUMBERS_CUSTOMER_NAME]);
         }
-        #endregion // AC.1.0 Build Implementation
 
-        #region AC.1.1 Revised Implementation
-        
         /// <summary>
         /// Get all of the activation codes for a product/serialnumber (not including multi-activation codes).
         /// </summary>
@@ -659,10 +654,6 @@ namespace RegistrationService
             return bRecordFoundAndUpdated;
         }
 
-        #endregion
-
-        #region AC.1.2 Implementation
-
         /// <summary>
         /// Retrieves an array of all product records in the underlying data source.
         /// </summary>
@@ -813,9 +804,6 @@ namespace RegistrationService
             }
         }
 
-        #endregion // AC.1.2 Implementation
-
-        #region AC.4.1 Implementation
         /// <summary>
         /// Retrieves the multi activation codes record associated with the specified activation code and
         /// serial number id if found.  Returns a null reference otherwise.
@@ -898,7 +886,5 @@ namespace RegistrationService
                 return false;
             }
         }
-
-        #endregion // AC.4.1 Implementation
     }
 }
