@@ -3,7 +3,7 @@ namespace RegistrationService
 	public class RegistrationRecord
 	{
 		
-		#region -Private Memebers-
+		#region -Private Members-
 		private int m_id;
 		private string m_activationCode;
 		private string m_serialNumber;
