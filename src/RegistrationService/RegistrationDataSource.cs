@@ -199,7 +199,7 @@ namespace RegistrationService
                     sqlCommand.Parameters.Add(CreateStringParameter("@serialNumber", serialNum));
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         if (sqlReader.Read())
                         {
@@ -236,7 +236,7 @@ namespace RegistrationService
                     sqlCommand.Parameters.Add(CreateStringParameter("@activationCode", activationCode));
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         if (sqlReader.Read())
                         {
@@ -279,7 +279,7 @@ namespace RegistrationService
                     sqlCommand.Parameters.Add(CreateStringParameter("@productName", productName));
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         if(sqlReader.Read())
                         {
@@ -670,7 +670,7 @@ namespace RegistrationService
                 {
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         while(sqlReader.Read())
                         {
@@ -708,7 +708,7 @@ namespace RegistrationService
                 {
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         while(sqlReader.Read())
                         {
@@ -829,7 +829,7 @@ namespace RegistrationService
                     sqlCommand.Parameters.Add(CreateStringParameter("@activationCode", activationCode));
                     sqlConn.Open();
                     sqlCommand.Connection = sqlConn;
-                    using (System.Data.SqlClient.SqlDataReader sqlReader = sqlCommand.ExecuteReader())
+                    using (SqlDataReader sqlReader = sqlCommand.ExecuteReader())
                     {
                         if (sqlReader.Read())
                         {
