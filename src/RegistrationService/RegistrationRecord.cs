@@ -51,10 +51,11 @@ namespace RegistrationService
 
         public override bool Equals(object obj)
         { 
-            RegistrationRecord registrationRecord = (RegistrationRecord) obj;
+            RegistrationRecord registrationRecord = obj as RegistrationRecord;
 
             // Compare every single member of one object to each other and return the result
-            return (this.m_id.Equals(registrationRecord.m_id) &&
+            return (registrationRecord != null &&
+                this.m_id.Equals(registrationRecord.m_id) &&
                 this.m_activationCode.Equals(registrationRecord.m_activationCode) &&
                 string.Equals(this.m_serialNumber, registrationRecord.m_serialNumber) &&
                 this.m_productId.Equals(registrationRecord.m_productId));
